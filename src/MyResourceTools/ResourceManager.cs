@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using MyEncryptTools;
+using MyFileTools;
 using MySceneManagerTools;
 using UnityEngine;
 

@@ -270,9 +270,9 @@ namespace MySceneManagerTools
         {
             CheckUpdateManager.CheckAppGameUpdate(
                 serverIP: platform.serverIP, appGamePath: platform.appGamePath,
-                dataFileName: "setting", dataFileSuffix: ".txt",
-                coroutine: this,
-                callback: this.OnLoadAppGameComplete, error: this.OnLoadAppGameFail, progress: this.OnLoadAppGameProgress
+                appGameName: "setting", appGameExtension: ".txt",
+                iterator: this,
+                onLoadAppGameComplete: this.OnLoadAppGameComplete, onLoadAppGameFail: this.OnLoadAppGameFail, onLoadAppGameProgress: this.OnLoadAppGameProgress
             );
         }
 
@@ -353,10 +353,10 @@ namespace MySceneManagerTools
             else
             {
                 CheckUpdateManager.CheckGameClientUpdate(
-                    url: this.actualGameClientURL,
-                    coroutine: this,
-                    filter: (string file) => { return !Path.HasExtension(file) || Path.GetExtension(file) != ".otl"; },
-                    callback: this.OnLoadGameClientComplete, error: this.OnLoadGameClientFail, progress: this.OnLoadGameClientProgress, fromWebProgress: this.OnReloadGameClientFromWebProgress
+                    gameClientURL: this.actualGameClientURL,
+                    iterator: this,
+                    onUselessFileFilter: (string file) => { return !Path.HasExtension(file) || Path.GetExtension(file) != ".otl"; },
+                    onLoadGameClientComplete: this.OnLoadGameClientComplete, onLoadGameClientFail: this.OnLoadGameClientFail, onLoadGameClientProgress: this.OnLoadGameClientProgress, onReloadGameClientFromWebProgress: this.OnReloadGameClientFromWebProgress
                 );
             }
         }
