@@ -25,31 +25,21 @@ namespace MyFileTools
 		/// <summary>Calls back with the file's bytes, null when it doesn't exist.</summary>
 		public static IEnumerator Read(string path, Action<byte[]> callback, Action<Exception> error)
 		{
-			byte[] bytes;
-			try
-			{
-				bytes = FileManager.Read(path);
-			}
-			catch (Exception exception)
-			{
-				if (error != null)
-				{
-					error(exception);
-				}
-				yield break;
-			}
-			if (callback != null)
-			{
-				callback(bytes);
-			}
+			return FileManager.Call(() => FileManager.Read(path), callback, error);
 		}
 
 		/// <summary>Calls back with the bytes written.</summary>
 		public static IEnumerator Write(string path, byte[] bytes, Action<byte[]> callback, Action<Exception> error)
 		{
+			return FileManager.Call(() => FileManager.Write(path, bytes), callback, error);
+		}
+
+		private static IEnumerator Call(Func<byte[]> work, Action<byte[]> callback, Action<Exception> error)
+		{
+			byte[] bytes;
 			try
 			{
-				FileManager.Write(path, bytes);
+				bytes = work();
 			}
 			catch (Exception exception)
 			{
