@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
 using MyFileTools;
 using Xunit;
@@ -37,24 +36,10 @@ public class FileToolsTests
 	[Fact]
 	public void UnpackingExtractsEveryEntryWithItsModeAndReportsProgress()
 	{
-		MemoryStream archive = new MemoryStream();
-		using (ZipArchive zip = new ZipArchive(archive, ZipArchiveMode.Create, true))
-		{
-			ZipArchiveEntry client = zip.CreateEntry("client.sh");
-			client.ExternalAttributes = Convert.ToInt32("100755", 8) << 16;
-			using (StreamWriter writer = new StreamWriter(client.Open()))
-			{
-				writer.Write("#!/bin/sh\n");
-			}
-			using (StreamWriter writer = new StreamWriter(zip.CreateEntry("data/readme.txt").Open()))
-			{
-				writer.Write("readme");
-			}
-		}
 		string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 		List<string> reports = new List<string>();
 		bool complete = false;
-		Run(FileManager.Unpacking(null, folder, archive.ToArray(), (byte[] bytes) => complete = true, (int count, int total) => reports.Add(count + "/" + total)));
+		Run(FileManager.Unpacking(null, folder, PatchServer.Zip(("client.sh", "#!/bin/sh\n"), ("data/readme.txt", "readme")), (byte[] bytes) => complete = true, (int count, int total) => reports.Add(count + "/" + total)));
 
 		Assert.True(complete);
 		Assert.Equal(new[] { "1/2", "2/2" }, reports);
