@@ -1,6 +1,6 @@
 // The launcher's start: does the host's part that Unity does for the launcher scene. It builds
 // the scene, stands in for the renderer (the screen is printed as text whenever it changes) and
-// for the event system (lines on standard input click buttons), and runs the player loop until
+// for the event system (lines on standard input click the buttons that show), and runs the player loop until
 // Application.Quit(). The process's own arguments stay its own, for CommandLineArgs.Get.
 using System;
 using System.Collections.Concurrent;
@@ -54,7 +54,12 @@ namespace Launcher
 			{
 				string[] words = line.Split(' ');
 				int index;
-				MethodInfo method = typeof(LauncherSceneManager).GetMethod(line.StartsWith("OnClick") ? line : "OnClick" + line);
+				string name = line.StartsWith("OnClick") ? line : "OnClick" + line;
+				MethodInfo method = typeof(LauncherSceneManager).GetMethod(name);
+				// A popup's buttons can be clicked only while it shows: OnClickPopupNetworkErrorButtonAgain
+				// is on networkErrorPopup.
+				int button = name.IndexOf("Button");
+				FieldInfo popup = name.StartsWith("OnClickPopup") && button > 13 ? typeof(LauncherSceneManager).GetField(char.ToLower(name[12]) + name.Substring(13, button - 13) + "Popup") : null;
 				if (words.Length == 2 && words[0] == "resolution" && int.TryParse(words[1], out index))
 				{
 					this.scene.screenResolutionDropdown.value = index;
@@ -62,6 +67,10 @@ namespace Launcher
 				else if (words.Length == 2 && words[0] == "fullscreen")
 				{
 					this.scene.fullScreenToggle.isOn = words[1] == "on";
+				}
+				else if (popup != null && !((GameObject)popup.GetValue(this.scene)).activeSelf)
+				{
+					Console.WriteLine("not shown: " + popup.Name);
 				}
 				else if (method != null)
 				{
