@@ -51,7 +51,6 @@ namespace UnityEngine
         {
             T component = Activator.CreateInstance<T>();
             component.gameObject = this;
-            component.name = this.name;
             this.components.Add(component);
             return component;
         }
