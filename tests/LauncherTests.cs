@@ -170,6 +170,15 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
+	public void L6AnAnswerThatIsNoJSONIsANetworkErrorToo()
+	{
+		this.server.Write("patch/window/app_game/setting.txt", Encoding.UTF8.GetBytes(PatchServer.ERROR_PAGE));
+		this.server.Start();
+		this.scene = LauncherScene.Build(this.server.address);
+		Frames.Until(() => this.scene.networkErrorPopup.activeSelf);
+	}
+
+	[Fact]
 	public void L7TheSettingsButtonClosesAndOpensTheSettings()
 	{
 		InstallClient("1.0.0");

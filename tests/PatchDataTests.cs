@@ -90,6 +90,10 @@ public class PatchDataTests : IDisposable
 		// A timestamp that changed is fetched again, and a fetch that fails is an error.
 		this.Serve(("readme", 1, "readme"), ("ui/title", 3, null));
 		Assert.False(this.Check());
+
+		// So is an answer that is no patch list, such as an error page.
+		this.server.Write("patch/window/patch_data/chibi_planet.otl", Encoding.UTF8.GetBytes(PatchServer.ERROR_PAGE));
+		Assert.False(this.Check());
 	}
 
 	[Fact]

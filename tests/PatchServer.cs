@@ -11,6 +11,8 @@ using UnityEngine;
 public sealed class PatchServer : IDisposable
 {
 	public static readonly string Repository = Root(AppContext.BaseDirectory);
+	/// <summary>A body that a server or proxy may answer with success: no JSON and no patch list.</summary>
+	public const string ERROR_PAGE = "<!DOCTYPE html>\n<html><head><title>502 Bad Gateway</title></head><body><h1>502 Bad Gateway</h1></body></html>\n";
 	public readonly string folder = Directory.CreateTempSubdirectory().FullName;
 	public readonly string address;
 	private readonly int port;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using MyEncryptTools;
 using MyFileTools;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -127,7 +128,11 @@ namespace MyResourceTools {
 						onLoadAppGameProgress(CHECK_UPDATE_APP_GAME_TEXT, 1f, 1f);
 					}
 					string json = Encoding.UTF8.GetString(loadSuccessData.bytes);
-					JToken jSONData = ((json != null) ? JToken.Parse(json) : null);
+					JToken jSONData = null;
+					try {
+						jSONData = ((json != null) ? JToken.Parse(json) : null);
+					} catch (JsonReaderException) {
+					}
 					if (jSONData == null) {
 						LoadAppGameFail(0L, null, true, true, onLoadAppGameFail);
 					} else {
@@ -209,7 +214,13 @@ namespace MyResourceTools {
 			LoadContentFromWeb(new RequestURL(serverIP, patchDataPath, patchDataName, patchDataExtension).GetURL(), iterator, delegate(string loadRequestURL, bool isLoadSuccess, RequestSuccess loadSuccessData, RequestError loadErrorData) {
 				if (isLoadSuccess) {
 					byte[] decoded = EncryptManager.Decode(loadSuccessData.bytes);
-					ResourceData[] patcher = GetEncryptPatcher(decoded);
+					ResourceData[] patcher;
+					try {
+						patcher = GetEncryptPatcher(decoded);
+					} catch (ArgumentException) {
+						LoadPatchDataFail(null, 0L, null, true, true, onLoadPatchDataFail);
+						return;
+					}
 					DeleteResourceUseless(patcher);
 					Dictionary<string, byte[]> bundles = new Dictionary<string, byte[]>();
 					List<ResourceData> loaders = new List<ResourceData>();
