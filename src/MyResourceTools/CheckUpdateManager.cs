@@ -346,7 +346,7 @@ namespace MyResourceTools {
 				return;
 			}
 			byte[] data = FileManager.Read(filePath);
-			if (data != null && BitConverter.ToInt64(data, 0) == resource.timestamp) {
+			if (data != null && data.Length >= 8 && BitConverter.ToInt64(data, 0) == resource.timestamp) {
 				string key = filePath.Replace('\\', '/').Substring(path.Length + 1);
 				key = key.Substring(0, key.Length - ".otl".Length);
 				assetbundle[key] = data = UnpackAssetBundleData(data);
