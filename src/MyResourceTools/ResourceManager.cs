@@ -341,14 +341,14 @@ namespace MyResourceTools
 							this.StartThread(process, complete);
 						}));
 					}
-				}
-				if (thread == null)
-				{
-					lock (this.methods)
+					if (thread == null)
 					{
-						this.methods.Enqueue(new ResourceManager.LoadResourceThread.Method(process, complete));
+						lock (this.methods)
+						{
+							this.methods.Enqueue(new ResourceManager.LoadResourceThread.Method(process, complete));
+						}
+						return;
 					}
-					return;
 				}
 				thread.Start();
 			}
@@ -367,22 +367,23 @@ namespace MyResourceTools
 					}
 				}
 				ResourceManager.LoadResourceThread.Method method = null;
-				lock (this.methods)
+				// The queue is checked and loader.thread cleared under the lock that CreateThread
+				// holds while it checks loader.thread and queues, so a request is never queued just
+				// as the worker exits and then left to wait.
+				lock (this.loader)
 				{
-					if (this.methods.Count > 0)
+					lock (this.methods)
 					{
-						method = this.methods.Dequeue();
+						if (this.methods.Count > 0)
+						{
+							method = this.methods.Dequeue();
+						}
 					}
-				}
-				// Clearing loader.thread under the same lock CreateThread checks keeps a request
-				// from being queued just as the worker exits and then never running.
-				if (method == null)
-				{
-					lock (this.loader)
+					if (method == null)
 					{
 						this.loader.thread = null;
+						return;
 					}
-					return;
 				}
 				// This recursion grows the worker's stack by one frame per queued request, so a
 				// long queue means a deep stack.
