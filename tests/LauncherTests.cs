@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Launcher;
@@ -203,5 +204,27 @@ public class LauncherTests : IDisposable
 		Assert.Equal("SCREEN_SIZE=800x600\r\nFULL_SCREEN=true", File.ReadAllText("Data/setting.txt"));
 		Frames.Until(() => File.Exists("Data/game_client/ChibiPlanet.exe.args"));
 		Frames.Until(() => File.ReadAllText("Data/game_client/ChibiPlanet.exe.args") == "SCREEN_SIZE=800x600\nFULL_SCREEN=true\n");
+	}
+
+	[Fact]
+	public void L9ALauncherAloneUnderANameWithoutSpacesInstallsTheGameClient()
+	{
+		this.server.Write("game_client.zip", PatchServer.Zip(("ChibiPlanet.exe", CLIENT)));
+		this.Serve();
+		File.CreateSymbolicLink("Launcher", Path.Combine(AppContext.BaseDirectory, "Game Launcher"));
+		ProcessStartInfo start = new ProcessStartInfo(Path.GetFullPath("Launcher")) { RedirectStandardInput = true, RedirectStandardOutput = true };
+		start.Environment["PATCH_SERVER"] = this.server.address;
+		using (Process launcher = Process.Start(start))
+		{
+			launcher.BeginOutputReadLine();
+			try
+			{
+				Frames.Until(() => File.Exists("Data/game_client/setting.txt") && File.ReadAllText("Data/game_client/setting.txt") == "1.0.0");
+			}
+			finally
+			{
+				launcher.Kill();
+			}
+		}
 	}
 }

@@ -342,10 +342,10 @@ namespace MySceneManagerTools
         private void CheckUpdateGameClient(ContentPath platform)
         {
             string processName = Process.GetCurrentProcess().ProcessName;
-            // The launcher counts processes under both its own name and the same name without
-            // spaces. More than one running copy blocks the update, because two launchers could
-            // write the same game_client folder at once.
-            int processAmount = Process.GetProcessesByName(processName).Length + Process.GetProcessesByName(processName.Replace(" ", string.Empty)).Length;
+            // The launcher counts processes under its own name and, when that name has spaces,
+            // the same name without them. More than one running copy blocks the update, because
+            // two launchers could write the same game_client folder at once.
+            int processAmount = Process.GetProcessesByName(processName).Length + (processName.Contains(' ') ? Process.GetProcessesByName(processName.Replace(" ", string.Empty)).Length : 0);
             if (processAmount - 1 > 0)
             {
                 this.PopupClientLauncherRunning();
