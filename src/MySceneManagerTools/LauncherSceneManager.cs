@@ -112,9 +112,9 @@ namespace MySceneManagerTools
                     {
                         // Lines from the settings file are split with carriage returns stripped,
                         // so files saved with either line ending parse the same way.
-                        string[] agreements = Encoding.UTF8.GetString(buffer).Replace("\r", string.Empty).Split('\n');
-                        string screenResolution = CommandLineArgs.Get(CommandLineArgs.Type.SCREEN_SIZE, agreements);
-                        string fullScreen = CommandLineArgs.Get(CommandLineArgs.Type.FULL_SCREEN, agreements);
+                        string[] arguments = Encoding.UTF8.GetString(buffer).Replace("\r", string.Empty).Split('\n');
+                        string screenResolution = CommandLineArgs.Get(CommandLineArgs.Type.SCREEN_SIZE, arguments);
+                        string fullScreen = CommandLineArgs.Get(CommandLineArgs.Type.FULL_SCREEN, arguments);
                         if (screenResolution != null)
                         {
                             for (int index = 0; index < this.screenResolutionDropdown.options.Count; index++)
@@ -148,17 +148,17 @@ namespace MySceneManagerTools
             // This fails if the dropdown has no options, because value is then -1.
             string screenResolution = this.screenResolutionDropdown.options[this.screenResolutionDropdown.value].text.Replace(" ", string.Empty);
             string fullScreen = this.fullScreenToggle.isOn ? "true" : "false";
-            string[] agreements = new string[]
+            string[] arguments = new string[]
             {
                 CommandLineArgs.Create(CommandLineArgs.Type.SCREEN_SIZE, screenResolution),
                 CommandLineArgs.Create(CommandLineArgs.Type.FULL_SCREEN, fullScreen)
             };
-            this.StartCoroutine(FileManager.Write(DirectoryConstant.DATA_PATH + "/" + this.gameSettingFile, Encoding.UTF8.GetBytes(string.Join("\r\n", agreements)),
+            this.StartCoroutine(FileManager.Write(DirectoryConstant.DATA_PATH + "/" + this.gameSettingFile, Encoding.UTF8.GetBytes(string.Join("\r\n", arguments)),
                 delegate (byte[] buffer)
                 {
                     // The game starts only after the settings are written, so the settings file
                     // matches the arguments passed to it.
-                    this.RunGameClientProcess(agreements);
+                    this.RunGameClientProcess(arguments);
                 },
                 null
             ));
@@ -198,7 +198,7 @@ namespace MySceneManagerTools
             }
         }
 
-        private void RunGameClientProcess(string[] agreements)
+        private void RunGameClientProcess(string[] arguments)
         {
             string pathProcessEXE = Path.Combine(DirectoryConstant.DATA_PATH, "game_client");
             // Path.Combine never returns null here, so this guard never fires.
@@ -214,15 +214,15 @@ namespace MySceneManagerTools
                 string parameters = CommandLineArgs.Get("chibiplanet:") ?? CommandLineArgs.Get(CommandLineArgs.Type.FACEBOOK_DATA);
                 if (parameters != null)
                 {
-                    string[] newAgreements = new string[agreements.Length + 1];
-                    Array.Copy(agreements, 0, newAgreements, 0, agreements.Length);
-                    newAgreements[agreements.Length] = CommandLineArgs.Create(CommandLineArgs.Type.FACEBOOK_DATA, parameters);
-                    agreements = newAgreements;
+                    string[] newArguments = new string[arguments.Length + 1];
+                    Array.Copy(arguments, 0, newArguments, 0, arguments.Length);
+                    newArguments[arguments.Length] = CommandLineArgs.Create(CommandLineArgs.Type.FACEBOOK_DATA, parameters);
+                    arguments = newArguments;
                 }
                 using (Process runProcess = new Process())
                 {
                     runProcess.StartInfo.FileName = pathProcessEXE;
-                    runProcess.StartInfo.Arguments = string.Join(" ", Array.ConvertAll(agreements, LauncherSceneManager.QuoteArgument));
+                    runProcess.StartInfo.Arguments = string.Join(" ", Array.ConvertAll(arguments, LauncherSceneManager.QuoteArgument));
                     runProcess.Start();
                 }
                 // Quitting waits one frame after the start call.
@@ -283,7 +283,7 @@ namespace MySceneManagerTools
                 {
                     // login_status set to true means logins are allowed. False shows the
                     // maintenance popup.
-                    bool maintenance = jsonAppGame["maintenance"]["login_status"].Value<bool>();
+                    bool loginStatus = jsonAppGame["maintenance"]["login_status"].Value<bool>();
                     Newtonsoft.Json.Linq.JArray arrayAllowClientVersion = jsonAppGame["maintenance"]["allow_version"].Value<Newtonsoft.Json.Linq.JArray>();
                     string currentClientLauncherVersion = Application.version;
                     Newtonsoft.Json.Linq.JArray allowClientLauncherVersionArray = jsonAppGame["installation"]["launcher_application"]["allow_version"].Value<Newtonsoft.Json.Linq.JArray>();
@@ -306,7 +306,7 @@ namespace MySceneManagerTools
                     // The checks run in this order: login status, then launcher version, then game
                     // client version. A false login_status means maintenance and stops the launch
                     // before any version is checked.
-                    if (!maintenance)
+                    if (!loginStatus)
                     {
                         this.PopupServerGameMaintain(jsonAppGame["information"]["fanpage_url"].Value<string>());
                     }
@@ -565,7 +565,6 @@ namespace MySceneManagerTools
                 yield return null;
             }
             callback();
-            yield break;
         }
     }
 }
