@@ -114,7 +114,7 @@ namespace MyResourceTools {
 
 		private const string DOWNLOAD_GAME_CLIENT_TEXT = "กำลังดาวน์โหลด ตัวเกมล่าสุด";
 
-		private const string DOWNLOAD_PATCH_DATE_TEXT = "กำลังดาวน์โหลด แพตช์ล่าสุด";
+		private const string DOWNLOAD_PATCH_DATA_TEXT = "กำลังดาวน์โหลด แพตช์ล่าสุด";
 
 		private static Dictionary<string, byte[]> assetbundle = null;
 
@@ -128,15 +128,15 @@ namespace MyResourceTools {
 						onLoadAppGameProgress(CHECK_UPDATE_APP_GAME_TEXT, 1f, 1f);
 					}
 					string json = Encoding.UTF8.GetString(loadSuccessData.bytes);
-					JToken jSONData = null;
+					JToken jsonAppGame = null;
 					try {
-						jSONData = ((json != null) ? JToken.Parse(json) : null);
+						jsonAppGame = ((json != null) ? JToken.Parse(json) : null);
 					} catch (JsonReaderException) {
 					}
-					if (jSONData == null) {
+					if (jsonAppGame == null) {
 						LoadAppGameFail(0L, null, true, true, onLoadAppGameFail);
 					} else {
-						LoadAppGameComplete(jSONData, onLoadAppGameComplete);
+						LoadAppGameComplete(jsonAppGame, onLoadAppGameComplete);
 					}
 				} else {
 					LoadAppGameFail(loadErrorData.code, loadErrorData.message, loadErrorData.isNetworkError, loadErrorData.isHttpError, onLoadAppGameFail);
@@ -245,9 +245,9 @@ namespace MyResourceTools {
 									if (onLoadPatchDataProgress != null) {
 										onLoadPatchDataProgress(CHECK_UPDATE_PATCH_DATA_TEXT, 1f, 1f);
 									}
-									ResourceData[] loaders2 = ((loaders.Count <= 0) ? new ResourceData[0] : loaders.ToArray());
+									ResourceData[] pendingLoaders = ((loaders.Count <= 0) ? new ResourceData[0] : loaders.ToArray());
 									loaders.Clear();
-									ReloadPatchDataFromWeb(serverIP, patchDataPath, bundles, loaders2, iterator, onLoadPatchDataComplete, onLoadPatchDataFail, onLoadPatchDataProgress, onReloadPatchDataFromWebProgress);
+									ReloadPatchDataFromWeb(serverIP, patchDataPath, bundles, pendingLoaders, iterator, onLoadPatchDataComplete, onLoadPatchDataFail, onLoadPatchDataProgress, onReloadPatchDataFromWebProgress);
 								}
 							};
 						}
@@ -269,9 +269,9 @@ namespace MyResourceTools {
 						if (onLoadPatchDataProgress != null) {
 							onLoadPatchDataProgress(CHECK_UPDATE_PATCH_DATA_TEXT, 1f, 1f);
 						}
-						ResourceData[] loaders3 = ((loaders.Count <= 0) ? new ResourceData[0] : loaders.ToArray());
+						ResourceData[] pendingLoaders = ((loaders.Count <= 0) ? new ResourceData[0] : loaders.ToArray());
 						loaders.Clear();
-						ReloadPatchDataFromWeb(serverIP, patchDataPath, bundles, loaders3, iterator, onLoadPatchDataComplete, onLoadPatchDataFail, onLoadPatchDataProgress, onReloadPatchDataFromWebProgress);
+						ReloadPatchDataFromWeb(serverIP, patchDataPath, bundles, pendingLoaders, iterator, onLoadPatchDataComplete, onLoadPatchDataFail, onLoadPatchDataProgress, onReloadPatchDataFromWebProgress);
 					}
 				} else {
 					LoadPatchDataFail(null, loadErrorData.code, loadErrorData.message, loadErrorData.isNetworkError, loadErrorData.isHttpError, onLoadPatchDataFail);
@@ -289,7 +289,7 @@ namespace MyResourceTools {
 
 		private static void ReloadPatchDataFromWeb(StackLoadingData stack, string serverIP, string patchDataPath, Dictionary<string, byte[]> assetbundle, ResourceData[] loaders, MonoBehaviour iterator, Action onLoadPatchDataComplete, Action<long, string, bool, bool> onLoadPatchDataFail, Action<string, float, float> onLoadPatchDataProgress, Action<string, float, float> onReloadPatchDataFromWebProgress) {
 			if (stack.count == 0 && loaders.Length > 0 && onReloadPatchDataFromWebProgress != null) {
-				onReloadPatchDataFromWebProgress(DOWNLOAD_PATCH_DATE_TEXT, stack.success, loaders.Length);
+				onReloadPatchDataFromWebProgress(DOWNLOAD_PATCH_DATA_TEXT, stack.success, loaders.Length);
 			}
 			if (stack.count < loaders.Length) {
 				string patchDataFile = loaders[stack.count].key;
@@ -299,7 +299,7 @@ namespace MyResourceTools {
 					bool isStored = isLoadSuccess && IsPathInsideFolder(rootPath, filePath);
 					if (isStored) {
 						if (onReloadPatchDataFromWebProgress != null) {
-							onReloadPatchDataFromWebProgress(DOWNLOAD_PATCH_DATE_TEXT, stack.success + 1, loaders.Length);
+							onReloadPatchDataFromWebProgress(DOWNLOAD_PATCH_DATA_TEXT, stack.success + 1, loaders.Length);
 						}
 						string folderPath = filePath.Substring(0, filePath.LastIndexOf('/'));
 						if (!Directory.Exists(folderPath)) {
@@ -308,7 +308,7 @@ namespace MyResourceTools {
 						byte[] bytes = FileManager.Write(filePath, loadSuccessData.bytes);
 						string key = filePath.Replace('\\', '/').Substring(rootPath.Length + 1);
 						key = key.Substring(0, key.Length - ".otl".Length);
-						assetbundle[key] = bytes = UnpackAssetBundleData(bytes);
+						assetbundle[key] = UnpackAssetBundleData(bytes);
 					}
 					stack.Reset((stack.count < loaders.Length) ? (stack.count + 1) : stack.count, stack.loaded + 1, isStored ? (stack.success + 1) : stack.success);
 					ReloadPatchDataFromWeb(stack, serverIP, patchDataPath, assetbundle, loaders, iterator, onLoadPatchDataComplete, onLoadPatchDataFail, onLoadPatchDataProgress, onReloadPatchDataFromWebProgress);
@@ -349,7 +349,7 @@ namespace MyResourceTools {
 			if (data != null && data.Length >= 8 && BitConverter.ToInt64(data, 0) == resource.timestamp) {
 				string key = filePath.Replace('\\', '/').Substring(path.Length + 1);
 				key = key.Substring(0, key.Length - ".otl".Length);
-				assetbundle[key] = data = UnpackAssetBundleData(data);
+				assetbundle[key] = UnpackAssetBundleData(data);
 			} else {
 				loaders.Add(resource);
 			}
@@ -379,9 +379,8 @@ namespace MyResourceTools {
 		}
 
 		private static void DeleteResourceUseless(ResourceData[] patcher) {
-			string text = DirectoryConstant.DATA_PATH + "/patch_data";
-			string root = text;
-			DeleteResourceUseless(text, root, patcher, (string path) => path.EndsWith(".otl"));
+			string root = DirectoryConstant.DATA_PATH + "/patch_data";
+			DeleteResourceUseless(root, root, patcher, (string path) => path.EndsWith(".otl"));
 		}
 
 		private static void DeleteResourceUseless(string root, string source, ResourceData[] patcher, Predicate<string> filter) {
@@ -412,24 +411,24 @@ namespace MyResourceTools {
 			RequestSuccess success;
 			RequestError error;
 			using (UnityWebRequest uwr = UnityWebRequest.Get(url)) {
-				UnityWebRequestAsyncOperation @async = null;
+				UnityWebRequestAsyncOperation operation = null;
 				if (progress != null) {
-					@async = uwr.SendWebRequest();
-					progress(@async.webRequest.downloadProgress, @async.webRequest.uploadProgress);
+					operation = uwr.SendWebRequest();
+					progress(operation.webRequest.downloadProgress, operation.webRequest.uploadProgress);
 					do {
 						yield return null;
-						progress(@async.webRequest.downloadProgress, @async.webRequest.uploadProgress);
+						progress(operation.webRequest.downloadProgress, operation.webRequest.uploadProgress);
 					}
-					while (!@async.webRequest.isDone && !@async.webRequest.isNetworkError && !@async.webRequest.isHttpError);
+					while (!operation.webRequest.isDone && !operation.webRequest.isNetworkError && !operation.webRequest.isHttpError);
 				} else {
-					yield return @async = uwr.SendWebRequest();
+					yield return operation = uwr.SendWebRequest();
 				}
-				isWebRequestComplete = !@async.webRequest.isNetworkError && !@async.webRequest.isHttpError;
+				isWebRequestComplete = !operation.webRequest.isNetworkError && !operation.webRequest.isHttpError;
 				if (isWebRequestComplete) {
-					success = new RequestSuccess(@async.webRequest.downloadHandler.data);
+					success = new RequestSuccess(operation.webRequest.downloadHandler.data);
 					error = new RequestError(-1L, null, false, false);
 				} else {
-					error = new RequestError(@async.webRequest.responseCode, @async.webRequest.error, @async.webRequest.isNetworkError, @async.webRequest.isHttpError);
+					error = new RequestError(operation.webRequest.responseCode, operation.webRequest.error, operation.webRequest.isNetworkError, operation.webRequest.isHttpError);
 					success = new RequestSuccess(null);
 				}
 			}
@@ -439,20 +438,20 @@ namespace MyResourceTools {
 		}
 
 		public static byte[] PackAssetBundleData(byte[] buffer, byte[] timebytes) {
-			byte b = 8;
-			int num = buffer.Length;
-			byte[] array = new byte[num + b];
-			Array.Copy(timebytes, 0, array, 0, b);
-			Array.Copy(buffer, 0, array, b, num);
-			return array;
+			byte timestampSize = 8;
+			int length = buffer.Length;
+			byte[] data = new byte[length + timestampSize];
+			Array.Copy(timebytes, 0, data, 0, timestampSize);
+			Array.Copy(buffer, 0, data, timestampSize, length);
+			return data;
 		}
 
 		public static byte[] UnpackAssetBundleData(byte[] buffer) {
-			byte b = 8;
-			int num = buffer.Length;
-			byte[] array = new byte[num - b];
-			Array.Copy(buffer, b, array, 0, array.Length);
-			return array;
+			byte timestampSize = 8;
+			int length = buffer.Length;
+			byte[] data = new byte[length - timestampSize];
+			Array.Copy(buffer, timestampSize, data, 0, data.Length);
+			return data;
 		}
 
 		public static Dictionary<string, byte[]> GetAssetBundleData() {
