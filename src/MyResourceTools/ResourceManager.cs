@@ -82,7 +82,7 @@ namespace MyResourceTools
 
 			public T GetAssetBundle<T>(string name) where T : UnityEngine.Object
 			{
-				return (!(this.assetbundle == null)) ? this.assetbundle.LoadAsset<T>(name) : ((T)((object)null));
+				return (this.assetbundle == null) ? null : this.assetbundle.LoadAsset<T>(name);
 			}
 
 			public UnityEngine.Object[] GetAssetBundle()
@@ -323,7 +323,6 @@ namespace MyResourceTools
 					this.CallbackThread();
 					yield return null;
 				}
-				yield break;
 			}
 
 			private void CreateThread(Action process, Action complete)
@@ -432,7 +431,6 @@ namespace MyResourceTools
 					yield return null;
 				}
 				callback();
-				yield break;
 			}
 		}
 
@@ -445,7 +443,7 @@ namespace MyResourceTools
 				uint result = ResourceManager.GenerateUID.UID_COUNT;
 				// Counts 0, 1, ..., 4294967295 and then wraps to 0, so a uid repeats only after
 				// 2^32 loaders.
-				ResourceManager.GenerateUID.UID_COUNT = ((ResourceManager.GenerateUID.UID_COUNT >= 4294967295u) ? 0u : (ResourceManager.GenerateUID.UID_COUNT + 1u));
+				ResourceManager.GenerateUID.UID_COUNT = ((ResourceManager.GenerateUID.UID_COUNT >= uint.MaxValue) ? 0u : (ResourceManager.GenerateUID.UID_COUNT + 1u));
 				return result;
 			}
 		}
@@ -507,11 +505,8 @@ namespace MyResourceTools
 			ResourceManager.BundleLoader bundleLoader = null;
 			if (!ResourceManager.manifest.loaders.TryGetValue(path, out bundleLoader))
 			{
-				Dictionary<string, ResourceManager.BundleLoader> loaders = ResourceManager.manifest.loaders;
-				string key = path;
-				ResourceManager.BundleLoader value;
-				bundleLoader = (value = new ResourceManager.BundleLoader(path));
-				loaders[key] = value;
+				bundleLoader = new ResourceManager.BundleLoader(path);
+				ResourceManager.manifest.loaders[path] = bundleLoader;
 			}
 			// A cached bundle is delivered through a one-frame coroutine instead of at once, so
 			// the listener always runs after this call returns, whether cached or not.
@@ -706,11 +701,10 @@ namespace MyResourceTools
 		private static byte[] LoadResourceFromMemory(string path, Dictionary<string, byte[]> assetbundle)
 		{
 			byte[] result = null;
-			byte[] array = null;
-			bool flag = assetbundle.TryGetValue(path, out array);
-			if (flag)
+			byte[] data = null;
+			if (assetbundle.TryGetValue(path, out data))
 			{
-				result = EncryptManager.Decode(array);
+				result = EncryptManager.Decode(data);
 			}
 			return result;
 		}
@@ -745,15 +739,15 @@ namespace MyResourceTools
 		private static byte[] LoadResourceFromProject(string path)
 		{
 			byte[] result = null;
-			byte[] array = null;
+			byte[] data = null;
 			TextAsset textAsset = Resources.Load<TextAsset>(path);
 			if (textAsset != null)
 			{
-				array = textAsset.bytes;
+				data = textAsset.bytes;
 			}
-			if (array != null)
+			if (data != null)
 			{
-				result = EncryptManager.Decode(CheckUpdateManager.UnpackAssetBundleData(array));
+				result = EncryptManager.Decode(CheckUpdateManager.UnpackAssetBundleData(data));
 			}
 			return result;
 		}
