@@ -162,7 +162,7 @@ namespace MyResourceTools {
 			}
 			LoadContentFromWeb(gameClientURL, iterator, delegate(string loadRequestURL, bool isLoadSuccess, RequestSuccess loadSuccessData, RequestError loadErrorData) {
 				if (isLoadSuccess) {
-					string clientPath = Path.Combine(DirectoryConstant.DATA_PATH, "game_client");
+					string clientPath = Path.Combine(DirectoryConstant.DATA_PATH, ResourceManager.CLIENT_DIRECTORY);
 					if (Directory.Exists(clientPath)) {
 						string[] files = Directory.GetFiles(clientPath, "*", SearchOption.AllDirectories);
 						foreach (string path in files) {
@@ -293,9 +293,9 @@ namespace MyResourceTools {
 			}
 			if (stack.count < loaders.Length) {
 				string patchDataFile = loaders[stack.count].key;
-				LoadContentFromWeb(new RequestURL(serverIP, patchDataPath, patchDataFile, ".otl").GetURL(), iterator, delegate(string loadRequestURL, bool isLoadSuccess, RequestSuccess loadSuccessData, RequestError loadErrorData) {
+				LoadContentFromWeb(new RequestURL(serverIP, patchDataPath, patchDataFile, ResourceManager.ENCRYPT_EXTENSION).GetURL(), iterator, delegate(string loadRequestURL, bool isLoadSuccess, RequestSuccess loadSuccessData, RequestError loadErrorData) {
 					string rootPath = DirectoryConstant.DATA_PATH + "/patch_data";
-					string filePath = rootPath + "/" + patchDataFile + ".otl";
+					string filePath = rootPath + "/" + patchDataFile + ResourceManager.ENCRYPT_EXTENSION;
 					bool isStored = isLoadSuccess && IsPathInsideFolder(rootPath, filePath);
 					if (isStored) {
 						if (onReloadPatchDataFromWebProgress != null) {
@@ -307,7 +307,7 @@ namespace MyResourceTools {
 						}
 						byte[] bytes = FileManager.Write(filePath, loadSuccessData.bytes);
 						string key = filePath.Replace('\\', '/').Substring(rootPath.Length + 1);
-						key = key.Substring(0, key.Length - ".otl".Length);
+						key = key.Substring(0, key.Length - ResourceManager.ENCRYPT_EXTENSION.Length);
 						assetbundle[key] = UnpackAssetBundleData(bytes);
 					}
 					stack.Reset((stack.count < loaders.Length) ? (stack.count + 1) : stack.count, stack.loaded + 1, isStored ? (stack.success + 1) : stack.success);
@@ -340,7 +340,7 @@ namespace MyResourceTools {
 
 		private static void CheckAssetBundleUpdate(ResourceData resource, Dictionary<string, byte[]> assetbundle, List<ResourceData> loaders) {
 			string path = DirectoryConstant.DATA_PATH + "/patch_data";
-			string filePath = path + "/" + resource.key + ".otl";
+			string filePath = path + "/" + resource.key + ResourceManager.ENCRYPT_EXTENSION;
 			if (!IsPathInsideFolder(path, filePath)) {
 				loaders.Add(resource);
 				return;
@@ -348,7 +348,7 @@ namespace MyResourceTools {
 			byte[] data = FileManager.Read(filePath);
 			if (data != null && data.Length >= 8 && BitConverter.ToInt64(data, 0) == resource.timestamp) {
 				string key = filePath.Replace('\\', '/').Substring(path.Length + 1);
-				key = key.Substring(0, key.Length - ".otl".Length);
+				key = key.Substring(0, key.Length - ResourceManager.ENCRYPT_EXTENSION.Length);
 				assetbundle[key] = UnpackAssetBundleData(data);
 			} else {
 				loaders.Add(resource);
@@ -380,7 +380,7 @@ namespace MyResourceTools {
 
 		private static void DeleteResourceUseless(ResourceData[] patcher) {
 			string root = DirectoryConstant.DATA_PATH + "/patch_data";
-			DeleteResourceUseless(root, root, patcher, (string path) => path.EndsWith(".otl"));
+			DeleteResourceUseless(root, root, patcher, (string path) => path.EndsWith(ResourceManager.ENCRYPT_EXTENSION));
 		}
 
 		private static void DeleteResourceUseless(string root, string source, ResourceData[] patcher, Predicate<string> filter) {
@@ -392,7 +392,7 @@ namespace MyResourceTools {
 			files = Array.FindAll(files, filter);
 			for (int i = 0; i < files.Length; i++) {
 				string key = files[i].Replace('\\', '/').Substring(root.Length + 1);
-				key = key.Substring(0, key.Length - ".otl".Length);
+				key = key.Substring(0, key.Length - ResourceManager.ENCRYPT_EXTENSION.Length);
 				if (!Array.Exists(patcher, (ResourceData target) => target.key == key)) {
 					File.Delete(files[i]);
 				}

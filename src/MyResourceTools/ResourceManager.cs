@@ -549,13 +549,13 @@ namespace MyResourceTools
 						return;
 					}
 					ResourceManager.manifest.loading = true;
-					ResourceManager.LoadByteArray("patch_data", iterator, delegate(ResourceManager.BundleData bundle)
+					ResourceManager.LoadByteArray(ResourceManager.MANIFEST_FILE, iterator, delegate(ResourceManager.BundleData bundle)
 					{
 						byte[] byteArray = bundle.GetByteArray();
 						AssetBundle assetBundle = (byteArray == null) ? null : AssetBundle.LoadFromMemory(byteArray);
 						// If the manifest cannot be read, dependencies stays null. Each parked
 						// request then registers again and starts another manifest load.
-						ResourceManager.manifest.dependencies = ((assetBundle == null) ? null : assetBundle.LoadAsset<AssetBundleManifest>("assetbundlemanifest"));
+						ResourceManager.manifest.dependencies = ((assetBundle == null) ? null : assetBundle.LoadAsset<AssetBundleManifest>(ResourceManager.MANIFEST_ASSET));
 						ResourceManager.manifest.loading = false;
 						ResourceManager.manifest.Dispatch();
 					});

@@ -200,7 +200,7 @@ namespace MySceneManagerTools
 
         private void RunGameClientProcess(string[] arguments)
         {
-            string pathProcessEXE = Path.Combine(DirectoryConstant.DATA_PATH, "game_client");
+            string pathProcessEXE = Path.Combine(DirectoryConstant.DATA_PATH, ResourceManager.CLIENT_DIRECTORY);
             // Path.Combine never returns null here, so this guard never fires.
             if (pathProcessEXE == null) return;
             pathProcessEXE = Path.Combine(pathProcessEXE, this.gameClientEXE);
@@ -270,7 +270,7 @@ namespace MySceneManagerTools
         {
             CheckUpdateManager.CheckAppGameUpdate(
                 serverIP: platform.serverIP, appGamePath: platform.appGamePath,
-                appGameName: "setting", appGameExtension: ".txt",
+                appGameName: ResourceManager.VERSION_FILE, appGameExtension: ResourceManager.VERSION_EXTENSION,
                 iterator: this,
                 onLoadAppGameComplete: this.OnLoadAppGameComplete, onLoadAppGameFail: this.OnLoadAppGameFail, onLoadAppGameProgress: this.OnLoadAppGameProgress
             );
@@ -355,7 +355,7 @@ namespace MySceneManagerTools
                 CheckUpdateManager.CheckGameClientUpdate(
                     gameClientURL: this.actualGameClientURL,
                     iterator: this,
-                    onUselessFileFilter: (string file) => { return !Path.HasExtension(file) || Path.GetExtension(file) != ".otl"; },
+                    onUselessFileFilter: (string file) => { return !Path.HasExtension(file) || Path.GetExtension(file) != ResourceManager.ENCRYPT_EXTENSION; },
                     onLoadGameClientComplete: this.OnLoadGameClientComplete, onLoadGameClientFail: this.OnLoadGameClientFail, onLoadGameClientProgress: this.OnLoadGameClientProgress, onReloadGameClientFromWebProgress: this.OnReloadGameClientFromWebProgress
                 );
             }
